@@ -65,13 +65,15 @@ public static class Example
 		GameManager.Instance.World.SpawnEntity(Zombie);
 	}
 
-	// As the game console runs a line: the command named by the first word gets the rest.
+	// As the game console runs a line: the command named by the first word gets the rest. An
+	// empty line only lets the world run.
 	public static void RunCommand(string line)
 	{
 		string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 		try
 		{
-			Commands.First(c => c.getCommands().Contains(words[0])).Execute([.. words.Skip(1)], default);
+			if (words.Length > 0)
+				Commands.First(c => c.getCommands().Contains(words[0])).Execute([.. words.Skip(1)], default);
 		}
 		catch (Exception e)
 		{

@@ -13,7 +13,7 @@ public static class ReversePatches
 		/// default is never used.
 		/// </summary>
 		[HarmonyReversePatch(HarmonyReversePatchType.Original)]
-		[HarmonyPatch(typeof(RaycastModifier), "ValidateLine")]
+		[HarmonyPatch(typeof(global::Pathfinding.RaycastModifier), "ValidateLine")]
 		public static bool ValidateLine(global::Pathfinding.RaycastModifier inst, GraphNode node1, GraphNode node2, UnityEngine.Vector3 vec1, UnityEngine.Vector3 vec)
 		{
 			return default;
