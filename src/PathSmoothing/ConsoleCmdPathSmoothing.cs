@@ -22,9 +22,9 @@ public class ConsoleCmdPathSmoothing : ConsoleCmdAbstract
 
 		if (_params.Count > 0)
 		{
-			// Monitor needs both an entity id and a window length, so fewer than three arguments
-			// fall through to the other checks.
-			if (_params.Count > 2 && _params[0].ToLower() == "monitor")
+			// Monitor needs both an entity id and a window length, or only "stop"; other short
+			// forms fall through to the other checks.
+			if ((_params.Count > 2 || _params.Count == 2 && _params[1].ToLower() == "stop") && _params[0].ToLower() == "monitor")
 			{
 				Monitor(_params);
 				return;
@@ -55,13 +55,11 @@ public class ConsoleCmdPathSmoothing : ConsoleCmdAbstract
 				return;
 			}
 
-			// Numbers other than 0 and 1 do nothing, although the help text says any positive
-			// number enables.
 			if (int.TryParse(_params[0], out int num))
 			{
 				if (num == 0)
 					Disable();
-				else if (num == 1)
+				else if (num > 0)
 					Enable();
 			}
 			else if (bool.TryParse(_params[0], out bool state))

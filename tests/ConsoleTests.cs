@@ -1,0 +1,73 @@
+// Jobs 7 to 9: the console command, run as the game console runs a line.
+using System.IO;
+using System.Text.RegularExpressions;
+using HarmonyLib;
+using PathSmoothing;
+using Xunit;
+
+public partial class Tests
+{
+	static bool Enabled => Harmony.HasAnyPatches("PathSmoothing");
+
+	[Fact]
+	public void NoWordToggles()
+	{
+		Example.RunCommand("ps");
+		Assert.False(Enabled);
+		Example.RunCommand("pathsmoothing");
+		Assert.True(Enabled);
+	}
+
+	[Fact]
+	public void WordsEnableAndDisable()
+	{
+		Example.RunCommand("ps 0");
+		Assert.False(Enabled);
+		Example.RunCommand("ps 5");
+		Assert.True(Enabled);
+		Example.RunCommand("ps false");
+		Assert.False(Enabled);
+		Example.RunCommand("ps true");
+		Assert.True(Enabled);
+	}
+
+	[Fact]
+	public void ReloadAppliesTheModsConfig()
+	{
+		Mod mod = Mod.Loaded[0];
+		string root = mod.Path;
+		mod.Path = Directory.CreateTempSubdirectory().FullName;
+		try
+		{
+			string file = Path.Combine(Directory.CreateDirectory(Path.Combine(mod.Path, "Config")).FullName, "worldglobal.xml");
+			File.WriteAllText(file, File.ReadAllText(Path.Combine(root, "Config/worldglobal.xml")).Replace("0.05", "0.3").Replace("0.8", "0"));
+			Example.RunCommand("ps reload");
+			Assert.Equal(0.3f, Common.MotionOffset);
+			// Zero falls back to the default.
+			Assert.Equal(0.8f, Common.StopRange);
+
+			File.WriteAllText(file, "<configs>");
+			Example.RunCommand("ps reload");
+			Assert.Contains("WRN Failed to reload worldglobal.xml.", log.ToString());
+			Assert.Equal(0.3f, Common.MotionOffset);
+		}
+		finally
+		{
+			Directory.Delete(mod.Path, true);
+			mod.Path = root;
+		}
+	}
+
+	[Fact]
+	public void MonitorLogsOnceAWindowUntilStopped()
+	{
+		Example.RunCommand("ps monitor 2 1");
+		Example.RunSeconds(3);
+		Assert.InRange(Regex.Count(log.ToString(), @"WRN 2: 0\.\d+"), 2, 3);
+
+		Example.RunCommand("ps monitor stop");
+		int logged = Regex.Count(log.ToString(), "WRN 2: ");
+		Example.RunSeconds(3);
+		Assert.Equal(logged, Regex.Count(log.ToString(), "WRN 2: "));
+	}
+}
