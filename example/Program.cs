@@ -59,8 +59,8 @@ public static class Example
 			attackTarget = Player,
 			entityClass = new() { moveSpeed = 1, moveSpeedNight = 2, moveSpeedAggro = 3, moveSpeedAggroMax = 4, moveSpeedPanic = 5, moveSpeedPanicMax = 6 },
 			inventory = new() { holdingItem = new() { Actions = [new() { Range = 2 }] } },
+			aiManager = new(new EAIApproachAndAttackTarget()),
 		};
-		Zombie.aiManager = new(new EAIApproachAndAttackTarget { theEntity = Zombie });
 		GameManager.Instance.World.SpawnEntity(Player);
 		GameManager.Instance.World.SpawnEntity(Zombie);
 	}
