@@ -52,7 +52,8 @@ public abstract class GridGraph
 
 	public abstract NNInfoInternal GetNearest(Vector3 position, NNConstraint constraint, GraphNode hint);
 
-	// True where the line crosses a cell without walkable ground.
+	// True where the line crosses a cell without walkable ground. The early return and the nodes in
+	// locals 2 and 3 keep the shape the mod's transpiler expects.
 	public bool Linecast(Vector3 from, Vector3 to, GraphNode hint, out GraphHitInfo hit, List<GraphNode> trace)
 	{
 		Vector3 line = to - from;
