@@ -65,9 +65,21 @@ public partial class Tests
 		Example.RunSeconds(3);
 		Assert.InRange(Regex.Count(log.ToString(), @"WRN 2: 0\.\d+"), 2, 3);
 
+		// A new monitor averages its own entity alone, over its whole window: the player stands,
+		// then moves for one second and stands for the next.
+		Example.RunCommand("ps monitor 1 2");
+		while (!log.ToString().Contains("WRN 1: "))
+			Example.RunSeconds(0.05f);
+		Assert.Matches(@"WRN 1: 0\s", log.ToString());
+		Example.Player.motion = new(0.1f, 0, 0);
+		Example.RunSeconds(1);
+		Example.Player.motion = default;
+		Example.RunSeconds(1);
+		Assert.Matches(@"WRN 1: 0\.05\s", log.ToString());
+
 		Example.RunCommand("ps monitor stop");
-		int logged = Regex.Count(log.ToString(), "WRN 2: ");
+		int logged = Regex.Count(log.ToString(), "WRN ");
 		Example.RunSeconds(3);
-		Assert.Equal(logged, Regex.Count(log.ToString(), "WRN 2: "));
+		Assert.Equal(logged, Regex.Count(log.ToString(), "WRN "));
 	}
 }

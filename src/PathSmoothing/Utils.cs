@@ -32,8 +32,8 @@ public static class Utils
 
 	public static void MonitorEntity(int entityId, int windowTime)
 	{
-		// Tells any running monitor to exit; the new coroutine clears the flag a frame later,
-		// after the old one has seen it.
+		// Tells any running monitor to exit; the new coroutine clears the flag and the old samples
+		// a frame later, after the old one has seen it.
 		stopMonitoring = true;
 		EntityAlive ea = (EntityAlive)GameManager.Instance.World.GetEntity(entityId);
 		GameManager.Instance.StartCoroutine(CoMonitorEntity(ea, windowTime));
@@ -48,6 +48,7 @@ public static class Utils
 	{
 		yield return null;
 		stopMonitoring = false;
+		magnitudes.Clear();
 		yield return null;
 
 		while (true)
@@ -58,9 +59,6 @@ public static class Utils
 				yield break;
 			}
 			
-			// Samples every frame, and again on each new tick.
-			magnitudes.Enqueue(ea.motion.magnitude);
-
 			if (GameTimer.Instance.ticks != lastTick)
 			{
 				lastTick = GameTimer.Instance.ticks;
