@@ -68,7 +68,7 @@ public partial class Tests
 		// A new monitor averages its own entity alone, over its whole window: the player stands,
 		// then moves for one second and stands for the next.
 		Example.RunCommand("ps monitor 1 2");
-		while (!log.ToString().Contains("WRN 1: "))
+		for (int tick = 0; tick < 40 && !log.ToString().Contains("WRN 1: "); tick++)
 			Example.RunSeconds(0.05f);
 		Assert.Matches(@"WRN 1: 0\s", log.ToString());
 		Example.Player.motion = new(0.1f, 0, 0);
