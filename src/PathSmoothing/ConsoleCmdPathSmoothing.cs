@@ -79,10 +79,10 @@ public class ConsoleCmdPathSmoothing : ConsoleCmdAbstract
 		else
 		{
 			// int.Parse throws on non-numeric input, and that exception reaches the console.
-			var e = int.Parse(@params[1]);
-			var d = int.Parse(@params[2]);
+			var entityId = int.Parse(@params[1]);
+			var windowTime = int.Parse(@params[2]);
 			
-			Utils.MonitorEntity(e, d);
+			Utils.MonitorEntity(entityId, windowTime);
 		}
 	}
 

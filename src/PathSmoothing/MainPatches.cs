@@ -105,18 +105,18 @@ public static class MainPatches
 				return;
 
 			Vector3 fromPos = __instance.transform.position + (Vector3.up * (__instance.height / 2));
-			Vector3 toPos = target.transform.position + (Vector3.up * (target.height / 2)) - fromPos;
-			Vector3 direction = toPos.normalized;
-			float dist = __instance.m_characterController.GetRadius();
+			Vector3 toTarget = target.transform.position + (Vector3.up * (target.height / 2)) - fromPos;
+			Vector3 direction = toTarget.normalized;
+			float radius = __instance.m_characterController.GetRadius();
 
 			// A sphere the width of the collider swept toward the target's middle; any hit on the
 			// layer mask marks the next path unsmoothed.
 			if (Physics.SphereCast(
 				    fromPos,
-				    dist,
+				    radius,
 				    direction,
 				    out _,
-				    toPos.magnitude,
+				    toTarget.magnitude,
 				    1082195968
 			    ))
 			{

@@ -14,7 +14,7 @@ public static class ReversePatches
 		/// </summary>
 		[HarmonyReversePatch(HarmonyReversePatchType.Original)]
 		[HarmonyPatch(typeof(global::Pathfinding.RaycastModifier), "ValidateLine")]
-		public static bool ValidateLine(global::Pathfinding.RaycastModifier inst, GraphNode node1, GraphNode node2, UnityEngine.Vector3 vec1, UnityEngine.Vector3 vec)
+		public static bool ValidateLine(global::Pathfinding.RaycastModifier inst, GraphNode node1, GraphNode node2, UnityEngine.Vector3 start, UnityEngine.Vector3 end)
 		{
 			return default;
 		}

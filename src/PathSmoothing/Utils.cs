@@ -35,8 +35,8 @@ public static class Utils
 		// Tells any running monitor to exit; the new coroutine clears the flag and the old samples
 		// a frame later, after the old one has seen it.
 		stopMonitoring = true;
-		EntityAlive ea = (EntityAlive)GameManager.Instance.World.GetEntity(entityId);
-		GameManager.Instance.StartCoroutine(CoMonitorEntity(ea, windowTime));
+		EntityAlive entity = (EntityAlive)GameManager.Instance.World.GetEntity(entityId);
+		GameManager.Instance.StartCoroutine(CoMonitorEntity(entity, windowTime));
 	}
 
 	public static void StopMonitoring()
@@ -44,7 +44,7 @@ public static class Utils
 		stopMonitoring = true;
 	}
 
-	private static IEnumerator CoMonitorEntity(EntityAlive ea, int windowTime)
+	private static IEnumerator CoMonitorEntity(EntityAlive entity, int windowTime)
 	{
 		yield return null;
 		stopMonitoring = false;
@@ -63,7 +63,7 @@ public static class Utils
 			{
 				lastTick = GameTimer.Instance.ticks;
 
-				magnitudes.Enqueue(ea.motion.magnitude);
+				magnitudes.Enqueue(entity.motion.magnitude);
 
 				// Keeps windowTime × 20 samples, which assumes 20 ticks per second.
 				while (magnitudes.Count > windowTime * 20)
@@ -75,7 +75,7 @@ public static class Utils
 				// 5.
 				if (GameTimer.Instance.ticks % (ulong)(windowTime * 20L) == 0)
 				{
-					Log.Warning($"{ea.entityId}: {magnitudes.Average()}");
+					Log.Warning($"{entity.entityId}: {magnitudes.Average()}");
 				}
 			}
 
