@@ -18,7 +18,7 @@ public static class MainPatches
 	static class Patches__ASPPathFinder__OnPathFinished
 	{
 		static MethodInfo TargetMethod()
-			=> AccessTools.Method("GamePath.ASPPathFinder:OnPathFinished", null);
+			=> AccessTools.Method("GamePath.ASPPathFinder:OnPathFinished");
 		
 		/// <summary>
 		/// Runs before each finished path; a path with fewer than two points gives no straight line
@@ -48,9 +48,8 @@ public static class MainPatches
 			// A clear graph line from path start to end lets the entity skip the path and move
 			// straight.
 			if (Traverse.Create(Common.RaycastMod)
-				    .Method("ValidateLine", ValidateLineTypes, null)
-				    ?
-				    .GetValue<bool>([ null, null, p.vectorPath[0], p.vectorPath[^1] ]) == true)
+				    .Method("ValidateLine", ValidateLineTypes)
+				    .GetValue<bool>([ null, null, p.vectorPath[0], p.vectorPath[^1] ]))
 			{
 				Common.DirectMovers.Add(___entity);
 			}
@@ -96,7 +95,7 @@ public static class MainPatches
 			if (Common.Manager == null)
 				Common.Init();
 
-			EAITaskList tasks = Traverse.Create(__instance.aiManager)?.Field("tasks").GetValue<EAITaskList>();
+			EAITaskList tasks = Traverse.Create(__instance.aiManager).Field("tasks").GetValue<EAITaskList>();
 
 			EntityAlive target = __instance.GetAttackTarget();
 			
