@@ -1,4 +1,4 @@
-// Jobs 2 to 6 and 10: the AI patches on the example's world.
+// The AI patches on the example's world.
 using System.Linq;
 using GamePath;
 using Pathfinding;

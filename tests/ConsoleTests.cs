@@ -1,4 +1,4 @@
-// Jobs 7 to 9: the console command, run as the game console runs a line.
+// The console command, run as the game console runs a line.
 using System.IO;
 using System.Text.RegularExpressions;
 using HarmonyLib;
